@@ -1,0 +1,86 @@
+using MySql.Data.MySqlClient;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Data;
+using Xunit;
+
+namespace MySql.Improver.Tests
+{
+    public class MySqlAsyncCallBackTests : IDisposable
+    {
+        /// <summary>
+        /// What the callbacks and OnException report, in the order they run on the worker threads.
+        /// </summary>
+        private readonly BlockingCollection<object> results = new BlockingCollection<object>();
+
+        public MySqlAsyncCallBackTests()
+        {
+            MySqlAsyncCallBack.OnException += Failed;
+        }
+
+        public void Dispose()
+        {
+            MySqlAsyncCallBack.OnException -= Failed;
+        }
+
+        private void Failed(Exception ex) { results.Add(ex); }
+
+        private object Next()
+        {
+            Assert.True(results.TryTake(out object result, TestSettings.Timeout), "no callback came in time");
+            return result;
+        }
+
+        [Fact]
+        public void OpensRunsReadsFillsAndCloses()
+        {
+            MySqlAsyncCallBack.OpenConnection(() => results.Add("opened"), TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database);
+            Assert.Equal("opened", Next());
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "DROP TABLE IF EXISTS callback_rows");
+            Assert.IsType<int>(Next());
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "CREATE TABLE callback_rows (id INT, name VARCHAR(20))");
+            Assert.Equal(0, Next());
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "INSERT INTO callback_rows VALUES (1, 'one'), (2, 'two')");
+            Assert.Equal(2, Next());
+            MySqlAsyncCallBack.ExecuteScalar(obj => results.Add(obj), "SELECT COUNT(*) FROM callback_rows");
+            Assert.Equal(2L, Next());
+            MySqlAsyncCallBack.ExecuteReader(reader =>
+            {
+                List<string> rows = new List<string>();
+                using (reader)
+                {
+                    while (reader.Read()) { rows.Add(reader.GetInt32(0) + ":" + reader.GetString(1)); }
+                }
+                results.Add(rows);
+            }, "SELECT id, name FROM callback_rows ORDER BY id");
+            Assert.Equal(new List<string> { "1:one", "2:two" }, Next());
+            MySqlAsyncCallBack.ExecuteFill(ds => results.Add(ds), "SELECT id, name FROM callback_rows ORDER BY id");
+            DataTable table = Assert.IsType<DataSet>(Next()).Tables[0];
+            Assert.Equal(2, table.Rows.Count);
+            Assert.Equal("two", table.Rows[1]["name"]);
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "DROP TABLE callback_rows");
+            Assert.Equal(0, Next());
+            MySqlAsyncCallBack.CloseConnection(() => results.Add("closed"));
+            Assert.Equal("closed", Next());
+        }
+
+        [Fact]
+        public void BadStatementReachesOnException()
+        {
+            MySqlAsyncCallBack.OpenConnection(() => results.Add("opened"), TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database);
+            Assert.Equal("opened", Next());
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "NOT A STATEMENT");
+            Assert.IsType<MySqlException>(Next());
+            MySqlAsyncCallBack.CloseConnection(() => results.Add("closed"));
+            Assert.Equal("closed", Next());
+        }
+
+        [Fact]
+        public void WrongPasswordReachesOnException()
+        {
+            MySqlAsyncCallBack.OpenConnection(() => results.Add("opened"), TestSettings.Server, TestSettings.User, TestSettings.Password + "-wrong", TestSettings.Database);
+            Assert.IsType<MySqlException>(Next());
+        }
+    }
+}
