@@ -62,9 +62,7 @@ namespace MySql.Improver
             catch (Exception ex)
             {
                 raiseOnException(ex);
-                // After a failure this returns the state from the last check, which may still be
-                // true from an earlier connection.
-                return MySqlShared.ConnectionState;
+                return false;
             }
 
         }
@@ -83,15 +81,13 @@ namespace MySql.Improver
                 if (MySqlShared.ConnectionState) { MySqlShared.Connection.Close(); }
                 MySqlShared.checkConnection();
 
-                // Returns the state after closing, so true means the connection still answers and
-                // false is the expected result.
-                return MySqlShared.ConnectionState;
+                // Closed when the connection no longer answers.
+                return !MySqlShared.ConnectionState;
             }
             catch (Exception ex)
             {
                 raiseOnException(ex);
-                // On failure this is the last checked state, possibly still true.
-                return MySqlShared.ConnectionState;
+                return false;
             }
 
         }

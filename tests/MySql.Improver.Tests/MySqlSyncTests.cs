@@ -43,8 +43,7 @@ namespace MySql.Improver.Tests
             Assert.Equal("two", table.Rows[1]["name"]);
 
             Assert.Equal(0, MySqlSync.ExecuteQuery("DROP TABLE sync_rows"));
-            MySqlSync.CloseConnection();
-            Assert.False(MySqlShared.ConnectionState);
+            Assert.True(MySqlSync.CloseConnection());
             Assert.Empty(errors);
         }
 
@@ -62,9 +61,10 @@ namespace MySql.Improver.Tests
         }
 
         [Fact]
-        public void WrongPasswordReachesOnException()
+        public void WrongPasswordAfterGoodOpenReturnsFalseAndReachesOnException()
         {
-            MySqlSync.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password + "-wrong", TestSettings.Database);
+            Assert.True(MySqlSync.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database));
+            Assert.False(MySqlSync.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password + "-wrong", TestSettings.Database));
             Assert.IsType<MySqlException>(Assert.Single(errors));
         }
     }
