@@ -1,19 +1,13 @@
 using MySql.Data.MySqlClient;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using Xunit;
 
 namespace MySql.Improver.Tests
 {
-    public class MySqlAsyncCallBackTests : IDisposable
+    public class MySqlAsyncCallBackTests : AsyncResults, IDisposable
     {
-        /// <summary>
-        /// What the callbacks and OnException report, in the order they run on the worker threads.
-        /// </summary>
-        private readonly BlockingCollection<object> results = new BlockingCollection<object>();
-
         public MySqlAsyncCallBackTests()
         {
             MySqlAsyncCallBack.OnException += Failed;
@@ -25,12 +19,6 @@ namespace MySql.Improver.Tests
         }
 
         private void Failed(Exception ex) { results.Add(ex); }
-
-        private object Next()
-        {
-            Assert.True(results.TryTake(out object result, TestSettings.Timeout), "no callback came in time");
-            return result;
-        }
 
         [Fact]
         public void OpensRunsReadsFillsAndCloses()

@@ -1,19 +1,13 @@
 using MySql.Data.MySqlClient;
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using Xunit;
 
 namespace MySql.Improver.Tests
 {
-    public class MySqlAsyncEventTests : IDisposable
+    public class MySqlAsyncEventTests : AsyncResults, IDisposable
     {
-        /// <summary>
-        /// What the events report, in the order they fire on the worker threads.
-        /// </summary>
-        private readonly BlockingCollection<object> results = new BlockingCollection<object>();
-
         public MySqlAsyncEventTests()
         {
             MySqlAsyncEvent.OnOpenConnection += Opened;
@@ -59,12 +53,6 @@ namespace MySql.Improver.Tests
                 while (reader.Read()) { rows.Add(reader.GetInt32(0) + ":" + reader.GetString(1)); }
             }
             results.Add(rows);
-        }
-
-        private object Next()
-        {
-            Assert.True(results.TryTake(out object result, TestSettings.Timeout), "no event came in time");
-            return result;
         }
 
         [Fact]
