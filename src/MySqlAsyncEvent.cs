@@ -232,7 +232,8 @@ namespace MySql.Improver
                 MySqlCommand cmd = new MySqlCommand(query, MySqlShared.Connection);
                 // With no handler attached the statement still runs, and its changes take effect
                 // although no one is told.
-                if (OnExecuteQuery != null) { OnExecuteQuery(cmd.ExecuteNonQuery()); }
+                int rows = cmd.ExecuteNonQuery();
+                if (OnExecuteQuery != null) { OnExecuteQuery(rows); }
 
             }
             catch (Exception ex)

@@ -2,6 +2,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Threading;
 using Xunit;
 
 namespace MySql.Improver.Tests
@@ -76,6 +77,27 @@ namespace MySql.Improver.Tests
             Assert.Equal("two", table.Rows[1]["name"]);
             MySqlAsyncEvent.ExecuteQuery("DROP TABLE event_rows");
             Assert.Equal(0, Next());
+            MySqlAsyncEvent.CloseConnection();
+            Assert.Equal("closed", Next());
+        }
+
+        [Fact]
+        public void QueryRunsWithNoHandlerAttached()
+        {
+            MySqlAsyncEvent.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database);
+            Assert.Equal("opened", Next());
+            MySqlAsyncEvent.ExecuteQuery("CREATE TEMPORARY TABLE unheard_rows (id INT)");
+            Assert.Equal(0, Next());
+            MySqlAsyncEvent.OnExecuteQuery -= Executed;
+            MySqlAsyncEvent.ExecuteQuery("INSERT INTO unheard_rows VALUES (1)");
+            object count = 0L;
+            for (int tries = 0; tries < 50 && count.Equals(0L); tries++)
+            {
+                Thread.Sleep(100);
+                MySqlAsyncEvent.ExecuteScalar("SELECT COUNT(*) FROM unheard_rows");
+                count = Next();
+            }
+            Assert.Equal(1L, count);
             MySqlAsyncEvent.CloseConnection();
             Assert.Equal("closed", Next());
         }
