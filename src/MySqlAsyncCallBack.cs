@@ -55,7 +55,7 @@ namespace MySql.Improver
             // reported from the worker thread.
             try
             {
-                Thread t = new Thread(() => AsyncOpenConnection(CallBackMethod, server, userid, password, db));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncOpenConnection(CallBackMethod, server, userid, password, db); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -104,7 +104,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncCloseConnection(CallBackMethod));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncCloseConnection(CallBackMethod); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -146,7 +146,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteReader(CallBackMethod, query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteReader(CallBackMethod, query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -156,7 +156,7 @@ namespace MySql.Improver
         }
         /// <summary>
         /// The reader stays open on the shared connection until the callback closes it; other
-        /// commands issued meanwhile can fail.
+        /// async calls wait until the callback returns.
         /// </summary>
         private static void AsyncExecuteReader(CallBacks.ExecuteReaderCallBack cb, string query)
         {
@@ -184,7 +184,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteQuery(CallBackMethod, query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteQuery(CallBackMethod, query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -218,7 +218,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteScalar(CallBackMethod, query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteScalar(CallBackMethod, query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -254,7 +254,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteFill(CallBackMethod, query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteFill(CallBackMethod, query); } });
                 t.Start();
             }
             catch (Exception ex)

@@ -86,7 +86,7 @@ namespace MySql.Improver
             // connecting arrive later through the catch in AsyncOpenConnection.
             try
             {
-                Thread t = new Thread(() => AsyncOpenConnection(server, userid, password, db));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncOpenConnection(server, userid, password, db); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -134,7 +134,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(new ThreadStart(AsyncCloseConnection));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncCloseConnection(); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -175,7 +175,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteReader(query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteReader(query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -184,8 +184,8 @@ namespace MySql.Improver
             }
         }
         /// <summary>
-        /// The command runs on the shared connection; a second command started while this reader is
-        /// still open on it can fail and is then reported through OnException.
+        /// The command runs on the shared connection; other async calls wait until the handler
+        /// returns, and fail if it left the reader open.
         /// </summary>
         private static void AsyncExecuteReader(string query)
         {
@@ -212,7 +212,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteQuery(query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteQuery(query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -250,7 +250,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteScalar(query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteScalar(query); } });
                 t.Start();
             }
             catch (Exception ex)
@@ -285,7 +285,7 @@ namespace MySql.Improver
         {
             try
             {
-                Thread t = new Thread(() => AsyncExecuteFill(query));
+                Thread t = new Thread(() => { lock (MySqlShared.ConnectionLock) { AsyncExecuteFill(query); } });
                 t.Start();
             }
             catch (Exception ex)

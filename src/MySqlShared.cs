@@ -7,8 +7,8 @@ using System.Data;
 namespace MySql.Improver
 {
     /// <summary>
-    /// Holds the one connection used by every class in this library; nothing here synchronizes
-    /// access across threads.
+    /// Holds the one connection used by every class in this library; the async classes take
+    /// ConnectionLock on each worker thread, MySqlSync does not.
     /// </summary>
     public static class MySqlShared
     {
@@ -22,6 +22,11 @@ namespace MySql.Improver
             get { return connection_; }
             set { connection_ = value; }
         }
+        /// <summary>
+        /// Held by each async worker while it uses the connection, so async calls run one at a time.
+        /// </summary>
+        internal static readonly object ConnectionLock = new object();
+
         /// <summary>
         /// Cached result of the last ping; it changes only in checkConnection, so a connection that
         /// drops later still reads true.

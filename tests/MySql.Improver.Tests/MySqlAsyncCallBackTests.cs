@@ -2,6 +2,7 @@ using MySql.Data.MySqlClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Threading;
 using Xunit;
 
 namespace MySql.Improver.Tests
@@ -48,6 +49,26 @@ namespace MySql.Improver.Tests
             Assert.Equal(2, table.Rows.Count);
             Assert.Equal("two", table.Rows[1]["name"]);
             MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "DROP TABLE callback_rows");
+            Assert.Equal(0, Next());
+            MySqlAsyncCallBack.CloseConnection(() => results.Add("closed"));
+            Assert.Equal("closed", Next());
+        }
+
+        [Fact]
+        public void CallWaitsWhileAnotherHoldsAReaderOpen()
+        {
+            MySqlAsyncCallBack.OpenConnection(() => results.Add("opened"), TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database);
+            Assert.Equal("opened", Next());
+            MySqlAsyncCallBack.ExecuteReader(reader =>
+            {
+                results.Add("reading");
+                Thread.Sleep(500);
+                reader.Close();
+                results.Add("read");
+            }, "SELECT 1");
+            Assert.Equal("reading", Next());
+            MySqlAsyncCallBack.ExecuteQuery(i => results.Add(i), "DO 1");
+            Assert.Equal("read", Next());
             Assert.Equal(0, Next());
             MySqlAsyncCallBack.CloseConnection(() => results.Add("closed"));
             Assert.Equal("closed", Next());
