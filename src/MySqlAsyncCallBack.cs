@@ -77,8 +77,9 @@ namespace MySql.Improver
                 csb.Database = db;
                 csb.UserID = userid;
                 csb.Password = password;
-                // Overwrites the connection shared with MySqlAsyncEvent and MySqlSync; the
-                // previous one is not closed here.
+                // Overwrites the connection shared with MySqlAsyncEvent and MySqlSync, closing the
+                // previous one first if the last check saw it alive.
+                if (MySqlShared.ConnectionState) { MySqlShared.Connection.Close(); MySqlShared.checkConnection(); }
                 MySqlShared.Connection = new MySqlConnection(csb.ConnectionString);
                 MySqlShared.Connection.Open();
                 MySqlShared.checkConnection();

@@ -96,8 +96,8 @@ namespace MySql.Improver
         }
 
         /// <summary>
-        /// Replaces the shared connection before opening, so a connection opened earlier is no
-        /// longer referenced here and is not closed by this method.
+        /// Closes a connection opened earlier, if the last check saw it alive, and replaces the
+        /// shared connection before opening.
         /// </summary>
         private static void AsyncOpenConnection(string server, string userid, string password, string db)
         {
@@ -108,6 +108,7 @@ namespace MySql.Improver
                 csb.Database = db;
                 csb.UserID = userid;
                 csb.Password = password;
+                if (MySqlShared.ConnectionState) { MySqlShared.Connection.Close(); MySqlShared.checkConnection(); }
                 // Every async, callback and sync call reads this one shared connection, so queries
                 // started before this line finishes may use the old or the new one.
                 MySqlShared.Connection = new MySqlConnection(csb.ConnectionString);

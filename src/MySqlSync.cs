@@ -44,8 +44,7 @@ namespace MySql.Improver
         ///  <param name="db">database to connect to</param>
         public static bool OpenConnection(string server, string userid, string password, string db = "")
         {
-            // Replaces the shared connection even if another one is open; the previous connection
-            // is not closed.
+            // Closes the previous connection, if the last check saw it alive, before replacing it.
             try
             {
                 MySqlConnectionStringBuilder csb = new MySqlConnectionStringBuilder();
@@ -53,6 +52,7 @@ namespace MySql.Improver
                 csb.Database = db;
                 csb.UserID = userid;
                 csb.Password = password;
+                if (MySqlShared.ConnectionState) { MySqlShared.Connection.Close(); MySqlShared.checkConnection(); }
                 MySqlShared.Connection = new MySqlConnection(csb.ConnectionString);
                 MySqlShared.Connection.Open();
                 MySqlShared.checkConnection();

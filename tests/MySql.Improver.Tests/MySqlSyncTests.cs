@@ -65,6 +65,7 @@ namespace MySql.Improver.Tests
         {
             Assert.True(MySqlSync.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password, TestSettings.Database));
             Assert.False(MySqlSync.OpenConnection(TestSettings.Server, TestSettings.User, TestSettings.Password + "-wrong", TestSettings.Database));
+            Assert.False(MySqlShared.ConnectionState);
             Assert.IsType<MySqlException>(Assert.Single(errors));
         }
     }
