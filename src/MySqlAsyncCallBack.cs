@@ -165,9 +165,11 @@ namespace MySql.Improver
             {
 
                 MySqlCommand cmd = new MySqlCommand(query, MySqlShared.Connection);
-                // An exception thrown by the callback is caught below and reported as if the query
-                // had failed.
-                cb(cmd.ExecuteReader());
+                // An exception thrown by the callback closes the reader, then is caught below and
+                // reported as if the query had failed.
+                MySqlDataReader reader = cmd.ExecuteReader();
+                try { cb(reader); }
+                catch { reader.Close(); throw; }
 
             }
             catch (Exception ex)

@@ -194,9 +194,14 @@ namespace MySql.Improver
             {
 
                 MySqlCommand cmd = new MySqlCommand(query, MySqlShared.Connection);
-                // The query runs even with no handler attached, and the reader is then never
-                // closed; with a handler, closing the reader falls to it.
-                if (OnExecuteReader != null) { OnExecuteReader(cmd.ExecuteReader()); }
+                // With no handler attached the query does not run; with one, closing the reader
+                // falls to it, or to the catch here when the handler throws.
+                if (OnExecuteReader != null)
+                {
+                    MySqlDataReader reader = cmd.ExecuteReader();
+                    try { OnExecuteReader(reader); }
+                    catch { reader.Close(); throw; }
+                }
 
             }
             catch (Exception ex)
