@@ -17,7 +17,7 @@ namespace MySql.Improver.Tests
             MySqlAsyncEvent.OnExecuteScalar += Executed;
             MySqlAsyncEvent.OnExecuteReader += Read;
             MySqlAsyncEvent.OnExecuteFill += Executed;
-            MySqlAsyncEvent.OnException += Executed;
+            MySqlAsyncEvent.OnException += Failed;
         }
 
         public void Dispose()
@@ -28,7 +28,7 @@ namespace MySql.Improver.Tests
             MySqlAsyncEvent.OnExecuteScalar -= Executed;
             MySqlAsyncEvent.OnExecuteReader -= Read;
             MySqlAsyncEvent.OnExecuteFill -= Executed;
-            MySqlAsyncEvent.OnException -= Executed;
+            MySqlAsyncEvent.OnException -= Failed;
         }
 
         private void Opened() { results.Add("opened"); }
@@ -41,7 +41,7 @@ namespace MySql.Improver.Tests
 
         private void Executed(DataSet ds) { results.Add(ds); }
 
-        private void Executed(Exception ex) { results.Add(ex); }
+        private void Failed(Exception ex) { results.Add(ex); }
 
         /// <summary>
         /// Reads the rows on the worker thread and closes the reader, which falls to the handler.
